@@ -6,20 +6,15 @@ using System.Reflection.Emit;
 using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
-using HG;
 using R2API;
 using R2API.Utils;
 using RoR2;
 using RoR2.ExpansionManagement;
-using RoR2.Navigation;
-using RoR2.Networking;
 using RoR2.UI;
-using RoR2.UI.MainMenu;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
@@ -269,7 +264,7 @@ namespace NotCreative
                 Rect shape = new Rect(windowRect.x - shadow, windowRect.y - shadow + Ui.S(8f), windowRect.width + shadow * 2f, windowRect.height + shadow * 2f);
                 Color before = GUI.color;
                 GUI.color = new Color(1f, 1f, 1f, 0.6f);
-                Shapes.Shadow(Ui.S(14f), shadow).Draw(shape);
+                Shapes.Shadow(Ui.S(14f), shadow).Draw(shape, false, false, false, false);
                 GUI.color = before;
             }
 

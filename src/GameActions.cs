@@ -512,7 +512,7 @@ namespace NotCreative
             {
                 return false;
             }
-            ExpansionManagement.ExpansionDef expansion = stage.Def.requiredExpansion;
+            RoR2.ExpansionManagement.ExpansionDef expansion = stage.Def.requiredExpansion;
             // A stage with no required expansion can always be visited.
             if (expansion && !Run.instance.IsExpansionEnabled(expansion))
             {

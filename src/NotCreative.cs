@@ -4,16 +4,11 @@ using System.IO;
 using System.Linq;
 using BepInEx;
 using BepInEx.Configuration;
-using HG;
 using KinematicCharacterController;
 using R2API;
 using RoR2;
-using RoR2.ContentManagement;
 using RoR2.ExpansionManagement;
-using RoR2.Networking;
 using RoR2.UI;
-using RoR2.UI.SkinControllers;
-using RoR2.Projectile;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
@@ -298,7 +293,7 @@ namespace NotCreative
                 EquipmentEntry entry = new EquipmentEntry
                 {
                     Index = def.equipmentIndex,
-                    Category = def.passiveBuffDef ? EquipmentCategory.Aspect : def.isLunar ? EquipmentCategory.Lunar : def.isBoss ? EquipmentCategory.Boss : EquipmentCategory.Default,
+                    Category = def.passiveBuffDef ? EquipmentCategory.Aspect : def.isLunar ? EquipmentCategory.Lunar : def.isBoss ? EquipmentCategory.Boss : EquipmentCategory.Normal,
                     Name = name ?? def.name,
                     Subtitle = def.name,
                     Description = Helpers.StripTags(Helpers.Lang(def.pickupToken, "")),

@@ -342,7 +342,7 @@ namespace NotCreative
             GUILayout.BeginHorizontal(Ui.Height(46f));
 
             Rect logo = GUILayoutUtility.GetRect(Ui.S(42f), Ui.S(42f), Ui.Width(42f), Ui.Height(42f));
-            Ui.DrawTexture(logo, Shapes.Logo(logo.width));
+            Ui.DrawTexture(logo, Shapes.Logo(logo.width), Color.white);
             Ui.Space(12f);
 
             GUILayout.BeginVertical();

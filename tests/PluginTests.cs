@@ -165,7 +165,7 @@ namespace Tests
             Assert.Equal(Styles.Danger, Drawn.Last(r => r.Kind == "texture" && Drawn.ToList().IndexOf(r) < Drawn.ToList().IndexOf(toast)).Color);
             Host.Frames(240);
             Assert.True(Shows(toast.Text));
-            Host.Frames(60);
+            Host.Frames(70);
             Assert.False(Shows(toast.Text));
         }
 

@@ -85,8 +85,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public AsyncOperationStatus Status { get; }
 
-        public bool IsDone => true;
-
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
             add => value(this);

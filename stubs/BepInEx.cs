@@ -61,12 +61,9 @@ namespace BepInEx
         {
             BepInPlugin metadata = GetType().GetCustomAttribute<BepInPlugin>()
                 ?? throw new InvalidOperationException(GetType().Name + " has no BepInPlugin attribute.");
-            Info = metadata;
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), true);
         }
-
-        public BepInPlugin Info { get; }
 
         protected ManualLogSource Logger { get; }
 

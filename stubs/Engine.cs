@@ -115,10 +115,6 @@ namespace UnityEngine
         internal List<Component> components = new List<Component>();
         private bool active = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, new Type[0])
         {
         }
@@ -304,10 +300,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
         public void SetParent(Transform newParent)
         {
             parentTransform?.children.Remove(this);
@@ -339,15 +331,12 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
-        public static int frameCount { get; private set; }
-
         /// <summary>
         /// Plays one frame: Update on every live behaviour, then FixedUpdate, LateUpdate, then the
         /// GUI passes.
         /// </summary>
         public static void Frame()
         {
-            frameCount++;
             Time.Advance();
             foreach (string message in new[] { "Update", "FixedUpdate", "LateUpdate" })
             {
@@ -459,13 +448,10 @@ namespace UnityEngine
 
         public static float deltaTime => unscaledDeltaTime * timeScale;
 
-        public static float time { get; private set; }
-
         internal static void Advance()
         {
             unscaledDeltaTime = Step;
             unscaledTime += Step;
-            time += deltaTime;
         }
     }
 
@@ -514,8 +500,7 @@ namespace UnityEngine
         Delete = 127,
         UpArrow = 273, DownArrow, RightArrow, LeftArrow,
         F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2
+        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt
     }
 
     public static class Screen
@@ -533,7 +518,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random random = new System.Random();
+        private static readonly System.Random random = new System.Random();
 
         public static float value => (float)random.NextDouble();
 
@@ -547,8 +532,6 @@ namespace UnityEngine
                 return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
             }
         }
-
-        public static void InitState(int seed) => random = new System.Random(seed);
     }
 
     public enum QueryTriggerInteraction
@@ -641,7 +624,6 @@ namespace UnityEngine
         public static float Round(float f) => (float)Math.Round(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
         public static float MoveTowards(float current, float target, float maxDelta)
@@ -690,7 +672,6 @@ namespace UnityEngine
         }
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
-        public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
         public static Vector3 down => new Vector3(0f, -1f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
@@ -704,7 +685,6 @@ namespace UnityEngine
 
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -758,9 +738,6 @@ namespace UnityEngine
             return AngleAxis(yaw, Vector3.up) * AngleAxis(pitch, Vector3.right);
         }
 
-        public static Quaternion Euler(float x, float y, float z)
-            => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-
         public Vector3 eulerAngles
         {
             get
@@ -807,7 +784,6 @@ namespace UnityEngine
         }
 
         public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public static Color Lerp(Color a, Color b, float t)
@@ -883,9 +859,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2 size => new Vector2(width, height);
-        public float xMin => x;
-        public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
@@ -973,8 +946,6 @@ namespace UnityEngine
             }
             Array.Copy(colors, pixels, colors.Length);
         }
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         public Color GetPixel(int x, int y) => pixels[Math.Max(0, Math.Min(y, height - 1)) * width + Math.Max(0, Math.Min(x, width - 1))];
 

@@ -50,6 +50,7 @@ namespace Tests
             Shown("Stage 1");
             Shown("F2 to close");
             Assert.Contains(Drawn, r => r.Kind == "texture" && r.Texture.name == "cursor");
+            Assert.Contains(Drawn, r => r.Kind == "texture" && r.Texture == Shapes.Logo(42f));
 
             Click("World");
             Assert.True(Shows("Activate + fully charge"));

@@ -992,7 +992,6 @@ namespace RoR2
         public struct SpawnResult
         {
             public bool success;
-            public GameObject spawnedInstance;
         }
 
         public GameObject prefab;
@@ -1000,7 +999,7 @@ namespace RoR2
         public SpawnResult DoSpawn(Vector3 position, Quaternion rotation, DirectorSpawnRequest spawnRequest)
         {
             GameObject instance = prefab ? Object.Instantiate(prefab, position, rotation) : null;
-            return new SpawnResult { success = instance, spawnedInstance = instance };
+            return new SpawnResult { success = instance };
         }
     }
 

@@ -88,7 +88,7 @@ namespace UnityEngine
 
     public class GUIStyle
     {
-        private static readonly Regex Tags = new Regex("<[^>]*>");
+        internal static readonly Regex Tags = new Regex("<[^>]*>");
 
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public GUIStyleState hover { get; set; } = new GUIStyleState();
@@ -247,7 +247,6 @@ namespace UnityEngine
 
     public static class GUI
     {
-        private static readonly Regex Tags = new Regex("<[^>]*>");
         private static readonly Queue<Event> queued = new Queue<Event>();
         private static GUISkin defaultSkin;
         private static GUISkin currentSkin;
@@ -355,7 +354,7 @@ namespace UnityEngine
 
         internal static void RecordText(Rect position, string text)
         {
-            text = text == null ? "" : Tags.Replace(text, "");
+            text = text == null ? "" : GUIStyle.Tags.Replace(text, "");
             if (IsRepaint && text.Trim().Length > 0)
             {
                 Record(new ScreenRecord { Kind = "text", Text = text, Rect = position });

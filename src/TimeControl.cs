@@ -40,6 +40,11 @@ internal static class TimeControl
             // While paused, only GameSpeed is stored; Resume or Update applies it later.
             Time.timeScale = speed;
         }
+        else if (!MenuPaused)
+        {
+            // Only a vanilla pause holds the speed down, so Update applies it once that pause ends.
+            restoreAfterGamePause = true;
+        }
     }
 
     public static void OnMenuOpened()
